@@ -1,4 +1,5 @@
 using System;
+using Circle_puzzle.Objetos;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Media;
