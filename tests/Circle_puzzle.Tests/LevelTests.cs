@@ -1,0 +1,47 @@
+using Circle_puzzle;
+using Circle_puzzle.Objetos;
+using Xunit;
+
+public class LevelTests
+{
+    [Fact]
+    public void TappingTheOneUnlocksAndOpensTheNextLevel()
+    {
+        using Play play = Play.Open();
+        play.Drag(3, 2, 3, 4);
+        play.Tap(3, 4);
+
+        Assert.Equal(1, Map.currentLevelUnlocked);
+        Assert.True(play.WaitFor(() => Map.IndexMap == 1));
+        Assert.Equal(Map.mapList[1], Map.map);
+
+        // Clearing a level below the highest one reached unlocks nothing more.
+        Map.IndexMap = 0;
+        Map.reload = true;
+        play.Wait(500);
+        play.Drag(3, 2, 3, 4);
+        play.Tap(3, 4);
+        Assert.True(play.WaitFor(() => Map.IndexMap == 1));
+        Assert.Equal(1, Map.currentLevelUnlocked);
+    }
+
+    [Fact]
+    public void OnTheLastLevelTheFifthTapSetsTheFinale()
+    {
+        using Play play = Play.Open();
+        play.Board(79, (3, 3, 1));
+
+        for (int tap = 1; tap < 5; tap++)
+        {
+            play.Tap(3, 3);
+            Assert.False(Circle.finalize);
+            Assert.Equal(1, Map.map[3, 3]);
+        }
+        play.Tap(3, 3);
+        Assert.True(Circle.finalize);
+        Assert.Equal(0, Map.map[3, 3]);
+
+        play.Wait(1500);
+        Assert.Equal(79, Map.IndexMap);
+    }
+}
