@@ -43,5 +43,13 @@ public class LevelTests
 
         play.Wait(1500);
         Assert.Equal(79, Map.IndexMap);
+        // While a level changes, the level list scrolls to its row.
+        Assert.Equal(-(int)((79 - 5) / 5 * 42 * DrawEffects.zoomF), MenuManager.MenuYoffset);
+
+        play.Click(MenuManager.menu);
+        play.Wait(1200);
+        play.Click(MenuManager.restart);
+        Assert.False(Circle.finalize);
+        Assert.True(play.WaitFor(() => Map.map[3, 3] == 1));
     }
 }

@@ -15,6 +15,21 @@ public class MoveTests
     }
 
     [Fact]
+    public void ReleaseNextToTheLastCirclePassedSnapsOntoIt()
+    {
+        using Play play = Play.Open();
+        play.Point(Play.CellX(2), Play.CellY(3));
+        play.Down();
+        play.Point(Play.CellX(4), Play.CellY(3));
+        play.Point(Play.CellX(5), Play.CellY(3));
+        play.Up();
+        play.Wait(700);
+
+        Assert.Equal(1, Map.map[3, 4]);
+        Assert.Equal(0, Map.map[3, 5]);
+    }
+
+    [Fact]
     public void GateLetsOnlyItsOwnValueThrough()
     {
         using Play play = Play.Open();
@@ -34,12 +49,17 @@ public class MoveTests
     public void CircleInBetweenBlocksTheMove()
     {
         using Play play = Play.Open();
-        play.Board(0, (2, 0, 2), (2, 3, 4), (2, 6, 2));
+        play.Board(0, (2, 0, 2), (2, 3, 4), (2, 6, 2), (0, 5, 8), (3, 5, 16), (6, 5, 8));
 
         play.Drag(2, 0, 2, 6);
         Assert.Equal(2, Map.map[2, 0]);
         Assert.Equal(4, Map.map[2, 3]);
         Assert.Equal(2, Map.map[2, 6]);
+
+        play.Drag(0, 5, 6, 5);
+        Assert.Equal(8, Map.map[0, 5]);
+        Assert.Equal(16, Map.map[3, 5]);
+        Assert.Equal(8, Map.map[6, 5]);
     }
 
     [Fact]
@@ -52,6 +72,10 @@ public class MoveTests
         play.Drag(1, 0, 1, 3);
         Assert.Equal(new byte[] { 0, 4, 0, 4 }, new[] { Map.map[1, 0], Map.map[0, 3], Map.map[1, 3], Map.map[2, 3] });
 
+        // The halves are circles in their own right.
+        play.Drag(0, 3, 2, 3);
+        Assert.Equal(2, Map.map[2, 3]);
+
         // Along a column they go left and right.
         play.Drag(6, 2, 3, 2);
         Assert.Equal(new byte[] { 0, 8, 0, 8 }, new[] { Map.map[6, 2], Map.map[3, 1], Map.map[3, 2], Map.map[3, 3] });
@@ -60,7 +84,7 @@ public class MoveTests
         play.Drag(5, 0, 5, 4);
         Assert.Equal(16, Map.map[5, 0]);
         Assert.Equal(100, Map.map[5, 4]);
-        Assert.Equal(6, Circle_puzzle.Objetos.Circle.circleIndex);
+        Assert.Equal(5, Circle_puzzle.Objetos.Circle.circleIndex);
     }
 
     [Fact]
