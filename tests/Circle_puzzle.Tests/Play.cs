@@ -13,9 +13,9 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Drives Game1 as Program joins it, one frame at a time, with the X pointer moved by xdotool.
-/// RunOneFrame does not pump SDL's events, and MonoGame reads the mouse buttons only once SDL
-/// has seen the pointer enter the window, so every frame pumps them first.
+/// Drives Game1 as Program joins it, one frame at a time: the pointer is warped through
+/// MonoGame and the button pressed on the X display through xdotool. RunOneFrame does not pump
+/// SDL's events, which SDL needs to see the pointer and its button, so every frame pumps them.
 /// </summary>
 sealed class Play : IDisposable
 {

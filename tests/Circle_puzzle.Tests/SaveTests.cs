@@ -12,16 +12,27 @@ public class SaveTests
             play.Tap(3, 4);
             Assert.True(play.WaitFor(() => Map.IndexMap == 1));
 
-            SongsManager.MusicIsActive = SongsManager.SfxIsActive = false;
+            SongsManager.MusicIsActive = false;
             // As the game does on exit.
             play.Game.Save();
         }
 
+        // A fresh start has both settings on, so each is turned off once.
         using (Play play = Play.Open(keepSave: true, start: false))
         {
             Assert.Equal(1, Map.IndexMap);
             Assert.Equal(1, Map.currentLevelUnlocked);
             Assert.False(SongsManager.MusicIsActive);
+            Assert.True(SongsManager.SfxIsActive);
+
+            SongsManager.MusicIsActive = true;
+            SongsManager.SfxIsActive = false;
+            play.Game.Save();
+        }
+
+        using (Play play = Play.Open(keepSave: true, start: false))
+        {
+            Assert.True(SongsManager.MusicIsActive);
             Assert.False(SongsManager.SfxIsActive);
         }
     }
