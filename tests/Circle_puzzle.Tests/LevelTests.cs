@@ -31,9 +31,12 @@ public class LevelTests
         using Play play = Play.Open();
         play.Board(79, (3, 3, 1));
 
+        // Each tap shakes the camera harder than the one before.
         for (int tap = 1; tap < 5; tap++)
         {
+            float trauma = CameraManager.trauma;
             play.Tap(3, 3);
+            Assert.True(CameraManager.trauma > trauma);
             Assert.False(Circle.finalize);
             Assert.Equal(1, Map.map[3, 3]);
         }

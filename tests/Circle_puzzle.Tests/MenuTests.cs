@@ -97,8 +97,9 @@ public class MenuTests
         Vector2 level = MenuManager.leveis[12].pos;
         play.Point((int)level.X, (int)level.Y);
         play.Down();
-        play.Point((int)level.X, (int)level.Y - 150);
-        play.Wait(300);
+        // A slide of 20 pixels scrolls the list by less, so it ends over the level it began on.
+        play.Point((int)level.X, (int)level.Y - 20);
+        play.Wait(500);
         play.Up();
         Assert.True(MenuManager.MenuYoffset < 0);
         Assert.True(MenuManager.inLevelSelection);
