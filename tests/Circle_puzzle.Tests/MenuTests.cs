@@ -11,6 +11,14 @@ public class MenuTests
         play.Wait(1200);
     }
 
+    static void OpenLevelSelection(Play play)
+    {
+        OpenMenu(play);
+        play.Click(MenuManager.selectLvl);
+        Assert.True(MenuManager.inLevelSelection);
+        play.Wait(1500);
+    }
+
     [Fact]
     public void MenuOpensAndAClickBesideItClosesIt()
     {
@@ -70,10 +78,7 @@ public class MenuTests
     {
         using Play play = Play.Open();
         Map.currentLevelUnlocked = 2;
-        OpenMenu(play);
-        play.Click(MenuManager.selectLvl);
-        Assert.True(MenuManager.inLevelSelection);
-        play.Wait(1500);
+        OpenLevelSelection(play);
 
         play.Click(MenuManager.leveis[3]);
         Assert.True(MenuManager.inLevelSelection);
@@ -90,9 +95,7 @@ public class MenuTests
     {
         using Play play = Play.Open();
         Map.currentLevelUnlocked = 12;
-        OpenMenu(play);
-        play.Click(MenuManager.selectLvl);
-        play.Wait(1500);
+        OpenLevelSelection(play);
 
         Vector2 level = MenuManager.leveis[12].pos;
         play.Point((int)level.X, (int)level.Y);
