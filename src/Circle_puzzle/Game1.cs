@@ -558,7 +558,7 @@ namespace Circle_puzzle
             {
                 if (inputManager.getInputStateIsPressed()&&!TitleTimer)
                 {
-                    int w = graphics.PreferredBackBufferWidth, h = graphics.PreferredBackBufferHeight;
+                    int w = GraphicsDevice.PresentationParameters.BackBufferWidth, h = GraphicsDevice.PresentationParameters.BackBufferHeight;
 
                     // This hit box must match the "start" sprite drawn in DrawToTexture: 88x28
                     // reference units centred at two-thirds of the screen height.

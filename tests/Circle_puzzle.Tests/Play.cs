@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using Circle_puzzle;
 using Circle_puzzle.Objetos;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -100,6 +101,22 @@ sealed class Play : IDisposable
     {
         Mouse.SetPosition(x, y);
         Frames(2);
+    }
+
+    /// <summary>
+    /// Resizes the game's window on the display, as a user dragging its border does, and runs
+    /// frames with MonoGame's own event loop, which RunOneFrame skips, until it takes the size.
+    /// </summary>
+    public bool Resize(int width, int height)
+    {
+        X($"search --all --pid {Environment.ProcessId} --name . windowsize %@ {width} {height}");
+        object platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+        MethodInfo events = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
+        return WaitFor(() =>
+        {
+            events.Invoke(platform, null);
+            return Game.GraphicsDevice.PresentationParameters.BackBufferHeight == height;
+        });
     }
 
     public void Down()

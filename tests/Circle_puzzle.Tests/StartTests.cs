@@ -32,4 +32,15 @@ public class StartTests
         Assert.True(inputManager.Selected);
         play.Up();
     }
+
+    [Fact]
+    public void StartAnswersWhereItIsDrawnAfterAResize()
+    {
+        using Play play = Play.Open(start: false);
+        Assert.True(play.Resize(900, 700));
+        play.Wait(4300);
+
+        play.Click(450, 700 / 3 * 2);
+        Assert.True(play.Game.TitleTimer);
+    }
 }
