@@ -66,7 +66,7 @@ public class MoveTests
     public void SplitterTurnsTheCircleIntoTwoOfDoubleValueAcrossTheMove()
     {
         using Play play = Play.Open();
-        play.Board(0, (1, 0, 2), (1, 3, 100), (6, 2, 4), (3, 2, 100), (5, 0, 16), (5, 4, 100));
+        play.Board(0, (1, 0, 2), (1, 3, 100), (6, 2, 4), (3, 2, 100), (5, 0, 16), (5, 4, 100), (2, 6, 8), (4, 6, 100));
 
         // Along a row the halves go above and below the splitter.
         play.Drag(1, 0, 1, 3);
@@ -84,7 +84,12 @@ public class MoveTests
         play.Drag(5, 0, 5, 4);
         Assert.Equal(16, Map.map[5, 0]);
         Assert.Equal(100, Map.map[5, 4]);
-        Assert.Equal(5, Circle_puzzle.Objetos.Circle.circleIndex);
+
+        // On the board's edge, along that edge, one half would fall off it, so it is refused too.
+        play.Drag(2, 6, 4, 6);
+        Assert.Equal(8, Map.map[2, 6]);
+        Assert.Equal(100, Map.map[4, 6]);
+        Assert.Equal(7, Circle_puzzle.Objetos.Circle.circleIndex);
     }
 
     [Fact]

@@ -491,6 +491,10 @@ namespace Circle_puzzle.Objetos
                             }
                         }
                     }
+                    // A splitter on the grid's edge, with the move along that edge, has no cell
+                    // beyond it for one of the halves.
+                    if (Map.map[outPosY, outPosX] == 100 && (inPosX == outPosX ? outPosX : outPosY) % 6 == 0)
+                        collision = true;
                     if (collision)
                     {
                         outPosX = inPosX;
@@ -544,9 +548,8 @@ namespace Circle_puzzle.Objetos
                             Map.map[outPosY, outPosX] = 0;
 
                             // The two doubled halves go to the cells on either side of the
-                            // splitter, across the move direction. This write does not check the
-                            // bounds, so a splitter on the grid edge facing that way would index
-                            // outside the map.
+                            // splitter, across the move direction; a move that would put one
+                            // outside the map was refused above.
                             int direx = outPosX == inPosX ? 1 : 0;
                             int direy = outPosY == inPosY ? 1 : 0;
 
