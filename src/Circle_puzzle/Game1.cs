@@ -281,12 +281,14 @@ namespace Circle_puzzle
 
             bounds = Window.ClientBounds;
 
-            // render and render2 are only rebuilt on resize, so dispose the previous pair first.
-            // SetRender runs again from Update whenever ClientBounds changes.
+            // The targets and the particles' effect are only rebuilt on resize, so dispose the
+            // previous ones first. SetRender runs again from Update whenever ClientBounds changes.
             if (render != null)
             {
                 render.Dispose();
                 render2.Dispose();
+                renderEffects.Dispose();
+                DrawEffects._be.Dispose();
             }
 
             int minSize = height < width ? height : width;
