@@ -67,6 +67,12 @@ namespace Circle_puzzle
                 marginIndex++;
                 marginIndex %= marginEffects.Length;
             }
+            else
+            {
+                // A looped instance is reached only through Ieffects, so the one it replaces stops here.
+                Ieffects[effectNumber].Stop();
+                Ieffects[effectNumber].Dispose();
+            }
             
 
 
