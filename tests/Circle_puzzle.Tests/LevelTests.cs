@@ -1,3 +1,4 @@
+using System;
 using Circle_puzzle;
 using Circle_puzzle.Objetos;
 using Xunit;
@@ -31,12 +32,16 @@ public class LevelTests
         using Play play = Play.Open();
         play.Board(79, (3, 3, 1));
 
-        // Each tap shakes the camera harder than the one before.
+        // Each tap shakes the camera harder than the one before. The shake decays with every
+        // update, so its peak is taken after each one.
+        float shake = 0;
+        play.EachUpdate(() => shake = Math.Max(shake, CameraManager.trauma));
         for (int tap = 1; tap < 5; tap++)
         {
-            float trauma = CameraManager.trauma;
+            float before = shake;
+            shake = 0;
             play.Tap(3, 3);
-            Assert.True(CameraManager.trauma > trauma);
+            Assert.True(shake > before);
             Assert.False(Circle.finalize);
             Assert.Equal(1, Map.map[3, 3]);
         }

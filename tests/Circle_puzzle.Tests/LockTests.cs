@@ -4,7 +4,7 @@ using Xunit;
 public class LockTests
 {
     // Folded away, the restart button sits at scale 0 until a pulse pops it to 1.5.
-    static bool Pulses(Play play) => play.WaitFor(() => MenuManager.restart.scale > 0.5f, 2500);
+    static bool Pulses(Play play) => play.WaitForUpdate(() => MenuManager.restart.scale > 0.5f, 2500);
 
     [Fact]
     public void LockedBoardUnderLevelTwentyMakesRestartPulse()
