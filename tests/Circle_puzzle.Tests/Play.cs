@@ -88,22 +88,9 @@ sealed class Play : IDisposable
     }
 
     /// <summary>
-    /// Runs frames until the condition holds after one of the game's updates. A slow frame runs
-    /// several fixed-step updates to keep pace, so a passing state can come and go within it.
+    /// Runs check after each of the game's updates from now on. A slow frame runs several
+    /// fixed-step updates to keep pace, so a passing state can come and go within it.
     /// </summary>
-    public bool WaitForUpdate(Func<bool> condition, int milliseconds)
-    {
-        bool met = false;
-        Watch watch = new Watch(Game, () => met |= condition());
-        Game.Components.Add(watch);
-        Stopwatch time = Stopwatch.StartNew();
-        while (!met && time.ElapsedMilliseconds <= milliseconds)
-            Frames(1);
-        Game.Components.Remove(watch);
-        return met;
-    }
-
-    /// <summary>Runs check after each of the game's updates from now on.</summary>
     public void EachUpdate(Action check) => Game.Components.Add(new Watch(Game, check));
 
     sealed class Watch : GameComponent
