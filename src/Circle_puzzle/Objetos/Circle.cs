@@ -23,10 +23,10 @@ namespace Circle_puzzle.Objetos
         public int instanceID;
 
         public float size, currentSize;
-        public Microsoft.Xna.Framework.Color edgesColor;
-        public Microsoft.Xna.Framework.Color centerColor;
-        public Microsoft.Xna.Framework.Color shadowColor;
-        public Microsoft.Xna.Framework.Color lightColor;
+        public Color edgesColor;
+        public Color centerColor;
+        public Color shadowColor;
+        public Color lightColor;
 
         public Vector2 pos;
         public Vector2 currPos;
@@ -359,8 +359,8 @@ namespace Circle_puzzle.Objetos
                     // particledir runs 0, 1, 2, giving offsets of -1, 0 and +1 times a tenth of
                     // the diameter along both axes, so the trail wobbles diagonally. A new
                     // particle comes at most every 10 ms.
-                    dirpos.X = drawPos.X + (particledir - 1) * (circleDiam / 10 / (float)DrawEffects.zoomF);
-                    dirpos.Y = drawPos.Y + (particledir++ - 1) * (circleDiam / 10 / (float)DrawEffects.zoomF);
+                    dirpos.X = drawPos.X + (particledir - 1) * (circleDiam / 10 / DrawEffects.zoomF);
+                    dirpos.Y = drawPos.Y + (particledir++ - 1) * (circleDiam / 10 / DrawEffects.zoomF);
 
                     particledir %= 3;
 
@@ -481,10 +481,10 @@ namespace Circle_puzzle.Objetos
                     else
                     {
                         int y = inPosY, y2 = outPosY;
-                        int dirx = Math.Sign(outPosY - inPosY);
+                        int diry = Math.Sign(outPosY - inPosY);
                         for (int i = 1; i < Math.Abs(y - y2); i++)
                         {
-                            if (Map.map[y + i * dirx, inPosX] != 0 && Map.map[y + i * dirx, inPosX] != Map.map[y, inPosX] + 100)
+                            if (Map.map[y + i * diry, inPosX] != 0 && Map.map[y + i * diry, inPosX] != Map.map[y, inPosX] + 100)
                             {
                                 collision = true;
                                 break;
@@ -613,29 +613,27 @@ namespace Circle_puzzle.Objetos
                     if (i != j && Math.Abs(circles[j].pos.X - circles[j].currPos.X) <= 1 && Math.Abs(circles[j].pos.Y - circles[j].currPos.Y) <= 1)
                     {
 
-                        float dy, dx, dist, cdist;
+                        float dy, dx, dist;
                         dy = circles[i].pos.Y - circles[j].pos.Y;
 
                         dx = circles[i].pos.X - circles[j].pos.X;
-                        cdist = dy * dy + dx * dx;
 
-                        dist = (float)Math.Sqrt(cdist);
+                        dist = (float)Math.Sqrt(dy * dy + dx * dx);
 
 
                         if (dist < circleDiam)
                         {
-                            Vector2 speedDir = new Vector2((float)(int)-dx, (float)(int)-dy);
+                            Vector2 speedDir = new Vector2((int)-dx, (int)-dy);
                             Vector2 vector = new Vector2();
                             speedDir.Normalize();
 
-                            speedDir *= (float)dist / 20;
+                            speedDir *= dist / 20;
 
 
 
                             DrawEffects.AddcParticles((circles[i].currPos + new Vector2(Xoffset, Yoffset)) / DrawEffects.zoomF, Vector2.Zero, 1, 1, 1, 500, 1000, circles[j].edgesColor, circles[j].edgesColor);
 
-                            int d = 0;
-                            for (d = 0; d < 30; d++)
+                            for (int d = 0; d < 30; d++)
                             {
                                 vector.X = rand.Next(-1000, 1000) / 1000f;
                                 vector.Y = rand.Next(-1000, 1000) / 1000f;
@@ -662,11 +660,11 @@ namespace Circle_puzzle.Objetos
 
                                     // This swap-with-last removal changes the order of the array;
                                     // nothing may keep indices into circles across this call.
-                                    circles[j] = circles[(--circleIndex)];
+                                    circles[j] = circles[--circleIndex];
 
                                     // The shake weakens with size: ID 1 gives 0.5, and ID 16 gives
                                     // 0.4/4 + 0.1 = 0.2.
-                                    CameraManager.trauma = (float)((0.4f) / Math.Sqrt(circles[i].instanceID)) + 0.1f;
+                                    CameraManager.trauma = (float)(0.4f / Math.Sqrt(circles[i].instanceID)) + 0.1f;
 
                                     int c = 0;
 
@@ -695,7 +693,7 @@ namespace Circle_puzzle.Objetos
                                     circles[i].currPos = new Vector2((outPosX + direx) * circleDiam, (outPosY + direy) * circleDiam);
                                     circles[j].currPos = new Vector2((outPosX - direx) * circleDiam, (outPosY - direy) * circleDiam);
 
-                                    CameraManager.trauma = (float)(0.6f);
+                                    CameraManager.trauma = 0.6f;
 
                                     SongsManager.PlayInstancedEffect(10, false);
                                     break;
@@ -704,13 +702,13 @@ namespace Circle_puzzle.Objetos
                                 case 108:
                                 case 116:
                                     circles[j].size = 1.5f;
-                                    CameraManager.trauma = (float)(0.4f);
+                                    CameraManager.trauma = 0.4f;
                                     break;
                                 case 20:
                                     circles[i].moving = false;
-                                    circles[j] = circles[(--circleIndex)];
+                                    circles[j] = circles[--circleIndex];
 
-                                    CameraManager.trauma = (float)((0.4f) / Math.Sqrt(circles[i].instanceID)) + 0.1f;
+                                    CameraManager.trauma = (float)(0.4f / Math.Sqrt(circles[i].instanceID)) + 0.1f;
 
                                     int d2 = 0;
 
@@ -742,7 +740,7 @@ namespace Circle_puzzle.Objetos
             if (Map.IndexMap < Map.mapList.Length - 1 && !Map.reload)
                 Map.IndexMap++;
 
-            Array.Copy(Map.mapList[Map.IndexMap], 0, Map.map, 0, 49);
+            Array.Copy(Map.mapList[Map.IndexMap], 0, Map.map, 0, Map.map.Length);
 
             Map.reload = false;
             Map.NextLevel = false;
