@@ -153,8 +153,8 @@ namespace Circle_puzzle
             // button.
             if (inputManager.getInputStateIsReleased() && menu.visible && !menu.clicking)
             {
-                inputManager.getInputs(out int i, out int p);
-                if (i < menu.pos.X - menu.menuRadius * 2 || p > menu.pos.Y + menu.menuRadius * 17)
+                inputManager.getInputs(out int touchX, out int touchY);
+                if (touchX < menu.pos.X - menu.menuRadius * 2 || touchY > menu.pos.Y + menu.menuRadius * 17)
                 {
                     menu.visible = false;
                     menu.clicking = true;
@@ -339,7 +339,7 @@ namespace Circle_puzzle
         /// </summary>
         public static void BtnUpdate(ref button b, GameTime _gt, int _precision)
         {
-            inputManager.getInputs(out int h, out int q);
+            inputManager.getInputs(out int touchX, out int touchY);
 
             // The activation delay is counted from the frame the button stops being "visible",
             // which staggers its reappearance.
@@ -354,8 +354,8 @@ namespace Circle_puzzle
             if (inputManager.getInputStateIsPressed() && !b.visible && !b.clicking && b.scale > 0.5f)
             {
                 b.clicking = true;
-                float dy = b.pos.Y + DynamicMenuYoffset - q;
-                float dx = b.pos.X - h;
+                float dy = b.pos.Y + DynamicMenuYoffset - touchY;
+                float dx = b.pos.X - touchX;
                 if (Math.Sqrt((dx * dx) + (dy * dy)) < b.menuRadius * _precision)
                 {
                     b.isPressed = true;
@@ -367,8 +367,8 @@ namespace Circle_puzzle
             if (inputManager.getInputStateIsReleased() && b.isPressed)
             {
                 b.isPressed = false;
-                float dy = b.pos.Y + DynamicMenuYoffset - q;
-                float dx = b.pos.X - h;
+                float dy = b.pos.Y + DynamicMenuYoffset - touchY;
+                float dx = b.pos.X - touchX;
 
                 if (Math.Sqrt((dx * dx) + (dy * dy)) < b.menuRadius * _precision)
                 {
@@ -434,31 +434,31 @@ namespace Circle_puzzle
                 // At most 35 buttons (7 rows) are drawn. The start is capped at 45 so that c+35
                 // never passes the 80-button array.
                 int c = (int)(MenuYoffset / DrawEffects.zoomF / 60 * -5);
-                if (c + 35 >= 80) c = 45;
+                if (c + 35 >= leveis.Length) c = 45;
                 for (int i = c; i < c + 35; i++)
                 {
                     // Palette indices: unlocked levels, the current level, and locked levels each
                     // use their own four colours. Locked levels are also dimmed to alpha 200.
-                    int it = 45, id = 44, is1 = 43, il = 46;
+                    int edgesIndex = 45, centerIndex = 44, shadowIndex = 43, lightIndex = 46;
                     if (i <= Map.currentLevelUnlocked && i != Map.IndexMap)
                     {
-                        it = 45; id = 44; is1 = 43; il = 46;
+                        edgesIndex = 45; centerIndex = 44; shadowIndex = 43; lightIndex = 46;
                     }
                     else
                     if (i == Map.IndexMap)
                     {
-                        it = 8; id = 9; is1 = 10; il = 7;
+                        edgesIndex = 8; centerIndex = 9; shadowIndex = 10; lightIndex = 7;
                     }
                     else
                     {
-                        it = 2; id = 1; is1 = 0; il = 3;
+                        edgesIndex = 2; centerIndex = 1; shadowIndex = 0; lightIndex = 3;
                         leveis[i].A = 200;
                     }
 
-                    leveis[i].edgesCor = PalleteManager.palete[it];
-                    leveis[i].centerCor = PalleteManager.palete[id];
-                    leveis[i].shadowCor = PalleteManager.palete[is1];
-                    leveis[i].lightCor = PalleteManager.palete[il];
+                    leveis[i].edgesCor = PalleteManager.palete[edgesIndex];
+                    leveis[i].centerCor = PalleteManager.palete[centerIndex];
+                    leveis[i].shadowCor = PalleteManager.palete[shadowIndex];
+                    leveis[i].lightCor = PalleteManager.palete[lightIndex];
 
                     DrawBtn(batch, leveis[i]);
 
