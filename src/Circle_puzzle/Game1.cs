@@ -56,7 +56,7 @@ namespace Circle_puzzle
             get;
             private set;
         }
-        public bool DrawParticles
+        public bool HideParticles
         {
             get;
             private set;
@@ -481,7 +481,7 @@ namespace Circle_puzzle
             // latch clears only when both keys are up.
             if (Keyboard.GetState().IsKeyDown(Keys.F1) && !DPPress)
             {
-                DrawParticles = !DrawParticles;
+                HideParticles = !HideParticles;
                 DPPress = true;
             }
             if (Keyboard.GetState().IsKeyDown(Keys.F2) && !DPPress)
@@ -612,7 +612,7 @@ namespace Circle_puzzle
                 // The cast to byte wraps the signed step before it is added, so a negative step
                 // still moves the value down by its magnitude. Starting from 255 the first step is
                 // (int)(-127 * 0.05f) = -6, and 255 + 250 wraps to 249.
-                Circle.circleOpacity += (byte)(((int)128 - Circle.circleOpacity) * 0.05f);
+                Circle.circleOpacity += (byte)((128 - Circle.circleOpacity) * 0.05f);
 
                 if (currentMatrixAmount > 0.999f)
                 {
@@ -629,7 +629,7 @@ namespace Circle_puzzle
                 // below 256. From 128 the step is (int)(128 * 0.05f) = 6, and it falls to 0 once
                 // the gap is under 20. The clamp to 255 below only fires when currentMatrixAmount
                 // settles.
-                Circle.circleOpacity += (byte)(((int)256 - Circle.circleOpacity) * 0.05f);
+                Circle.circleOpacity += (byte)((256 - Circle.circleOpacity) * 0.05f);
 
                 if (currentMatrixAmount < 0.001f)
                 {
@@ -678,14 +678,14 @@ namespace Circle_puzzle
 
         protected void DrawToTexture(GameTime _gt)
         {
-            Color tinkColor = Color.White;
+            Color tintColor = Color.White;
             Color shadowColor = Color.Black;
-            shadowColor.A = (byte)(128);
+            shadowColor.A = 128;
 
             int screenW = GraphicsDevice.PresentationParameters.BackBufferWidth,
                 screenH = GraphicsDevice.PresentationParameters.BackBufferHeight;
 
-            if (!DrawParticles)
+            if (!HideParticles)
                 DrawEffects.Draw(renderEffects, GraphicsDevice);
             
             GraphicsDevice.SetRenderTarget(render);///Textura 1
@@ -711,7 +711,6 @@ namespace Circle_puzzle
             // seam.
             rectOffX = (rectOffX +  ((float)Math.Sin(angle) * offset * 0.25f)) % (slimeSize * 2);
             rectOffY = (rectOffY +  ((float)Math.Cos(angle) * offset * 0.25f)) % (slimeSize * 2);
-            int tileCount = 0;
 
             int tilesX = screenW / slimeSize + 1;
             int tilesY = screenH / slimeSize + 1;
@@ -726,8 +725,7 @@ namespace Circle_puzzle
                 for (int j = -1; j <= halfTilesY; j++)
                 {
                     rect.Y = j * size + (int) rectOffY;
-                    spriteBatch.Draw(DrawEffects.tex, rect, tile, tinkColor);
-                    tileCount++;
+                    spriteBatch.Draw(DrawEffects.tex, rect, tile, tintColor);
                 }
             }
 
@@ -740,7 +738,7 @@ namespace Circle_puzzle
             // target cannot be sampled while it is bound for drawing.
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, SamplerState.PointClamp, null, null, darkEffect);
 
-            spriteBatch.Draw(render, screen, tinkColor);
+            spriteBatch.Draw(render, screen, tintColor);
 
             spriteBatch.End();
 
@@ -748,13 +746,13 @@ namespace Circle_puzzle
 
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, SamplerState.PointClamp);
 
-            spriteBatch.Draw(render2, screen, tinkColor);
+            spriteBatch.Draw(render2, screen, tintColor);
 
             // Draw the particle layer twice. The first pass uses half-alpha black, offset by an
             // eighth of a circle, as a drop shadow under the full-colour pass.
             spriteBatch.Draw(renderEffects, new Rectangle(Circle.circleDiam/8, Circle.circleDiam/8, screenW, screenH), shadowColor);
             
-            spriteBatch.Draw(renderEffects, screen, tinkColor);
+            spriteBatch.Draw(renderEffects, screen, tintColor);
 
             if (!inTitleScreen)
             {
@@ -792,7 +790,7 @@ namespace Circle_puzzle
 
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, SamplerState.PointClamp, null, null, blur);
 
-            spriteBatch.Draw(render, screen, tinkColor);
+            spriteBatch.Draw(render, screen, tintColor);
 
             spriteBatch.End();
             GraphicsDevice.SetRenderTarget(null);//Normal

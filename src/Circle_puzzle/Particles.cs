@@ -128,8 +128,8 @@ namespace Circle_puzzle {
                 // zero here.
                 float lerpValue = (float)(c.lifetime - c.currentLifetime) / c.lifetime;
                 cParticles[i].pos += c.speed;
-                cParticles[i].currentMargin = (int)MathHelper.Lerp((float)c.margin, (float)c.targetMargin, lerpValue);
-                cParticles[i].currentRadius = (int)MathHelper.Lerp((float)c.radius, (float)c.targetRadius, lerpValue);
+                cParticles[i].currentMargin = (int)MathHelper.Lerp(c.margin, c.targetMargin, lerpValue);
+                cParticles[i].currentRadius = (int)MathHelper.Lerp(c.radius, c.targetRadius, lerpValue);
                 cParticles[i].currentCor = Color.Lerp(c.cor, c.targetCor, lerpValue);
             }
         }
