@@ -15,7 +15,7 @@ namespace Circle_puzzle
             // FileMode.Create truncates any earlier save, so the file always holds exactly the 10
             // bytes written below: two 4-byte ints, then two 1-byte bools, in the byte order of
             // the device.
-            IsolatedStorageFileStream fileStream = savegameStorage.OpenFile(GameDataManager.SAVEFILENAME, FileMode.Create);
+            IsolatedStorageFileStream fileStream = savegameStorage.OpenFile(SAVEFILENAME, FileMode.Create);
             if (fileStream != null)
             {
                 // Add Indexes Selected
@@ -33,9 +33,9 @@ namespace Circle_puzzle
 
         public static void LoadData()
         {
-            if (savegameStorage.FileExists(GameDataManager.SAVEFILENAME))
+            if (savegameStorage.FileExists(SAVEFILENAME))
             {
-                IsolatedStorageFileStream fileStream = savegameStorage.OpenFile(GameDataManager.SAVEFILENAME, FileMode.Open);
+                IsolatedStorageFileStream fileStream = savegameStorage.OpenFile(SAVEFILENAME, FileMode.Open);
                 if (fileStream != null)
                 {
                     // Only the first 10 bytes are used. If the file is shorter, the rest of the
@@ -44,19 +44,13 @@ namespace Circle_puzzle
                     fileStream.Read(data, 0, 256);
 
                     // These offsets must match the write order in SaveData: 0-3, 4-7, 8 and 9.
-                    byte[] first = { data[0], data[1], data[2], data[3] };
-                    byte[] second = { data[4], data[5], data[6], data[7] };
-
-                    byte[] third = { data[8] };
-                    byte[] fourth = { data[9] };
-
                     // Set Indexes
-                    Map.currentLevelUnlocked = BitConverter.ToInt32(first, 0);
-                    Map.IndexMap = BitConverter.ToInt32(second, 0);
+                    Map.currentLevelUnlocked = BitConverter.ToInt32(data, 0);
+                    Map.IndexMap = BitConverter.ToInt32(data, 4);
 
                     // Set Music and Effects
-                    SongsManager.MusicIsActive = BitConverter.ToBoolean(third, 0);
-                    SongsManager.SfxIsActive = BitConverter.ToBoolean(fourth, 0);
+                    SongsManager.MusicIsActive = BitConverter.ToBoolean(data, 8);
+                    SongsManager.SfxIsActive = BitConverter.ToBoolean(data, 9);
 
                     fileStream.Close();
                 }
